@@ -189,7 +189,7 @@ public class SqlServer
                 p += 4;
             }
             else throw new NotSupportedException("parameter type " + type);
-            byte[] value = len < 0 ? null : m.Skip(p).Take(len).ToArray();
+            byte[] value = len < 0 ? null : m.AsSpan(p, len).ToArray();
             p += Math.Max(len, 0);
             if (sql == null) sql = Encoding.Unicode.GetString(value);
             else if (name != "") param[name] = value;
