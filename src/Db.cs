@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
+using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 public class Db : IDisposable
 {
@@ -382,7 +385,7 @@ public class Db : IDisposable
                     sbValue.Append(", ");
                 }
                 sb.Append(pair.Key);
-                if (string.IsNullOrEmpty(pair.Value) || (pair.Value[0] != '@' && pair.Value != "null"))
+                if (string.IsNullOrEmpty(pair.Value) || (!Regex.IsMatch(pair.Value, @"^@\w+$") && pair.Value != "null"))
                 {
                     sbValue.AppendFormat("'{0}'", EscapeValue(pair.Value));
                 }
@@ -419,16 +422,16 @@ public class Db : IDisposable
         Dictionary<string, string> strValue2, Dictionary<string, Decimal?> decValue)
     {
         string tn = tableName.Trim();
-        if (string.IsNullOrEmpty(tn) || ((strValue == null || strValue.Count <= 0) && (decValue == null || decValue.Count <= 0))) return "";
+        if (string.IsNullOrEmpty(tn) || ((strValue == null || strValue.Count <= 0) && (strValue2 == null || strValue2.Count <= 0) && (decValue == null || decValue.Count <= 0))) return "";
         StringBuilder sb = new StringBuilder("insert into ");
         sb.Append(tn);
         sb.Append(" (");
         StringBuilder sbValue = new StringBuilder(" values (");
         int i = 0;
-        if (strValue != null)
+        if (strValue != null || strValue2 != null)
         {
             //添加字符串值
-            foreach (KeyValuePair<string, string> pair in strValue)
+            foreach (KeyValuePair<string, string> pair in (strValue ?? new Dictionary<string, string>()).Concat(strValue2 ?? new Dictionary<string, string>()))
             {
                 if (i != 0)
                 {
@@ -436,7 +439,7 @@ public class Db : IDisposable
                     sbValue.Append(", ");
                 }
                 sb.Append(pair.Key);
-                if (string.IsNullOrEmpty(pair.Value) || (pair.Value[0] != '@' && pair.Value != "null"))
+                if (string.IsNullOrEmpty(pair.Value) || (!Regex.IsMatch(pair.Value, @"^@\w+$") && pair.Value != "null"))
                 {
                     sbValue.AppendFormat("'{0}'", EscapeValue(pair.Value));
                 }
@@ -464,7 +467,7 @@ public class Db : IDisposable
                 }
                 else
                 {
-                    sbValue.Append(pair.Value);
+                    sbValue.Append(pair.Value.Value.ToString(CultureInfo.InvariantCulture));
                 }
                 i++;
             }
@@ -633,7 +636,7 @@ public class Db : IDisposable
                 if (i != 0) sb.Append(", ");
                 sb.Append(pair.Key);
                 sb.Append(" = ");
-                if (string.IsNullOrEmpty(pair.Value) || (pair.Value[0] != '@' && pair.Value != "null"))
+                if (string.IsNullOrEmpty(pair.Value) || (!Regex.IsMatch(pair.Value, @"^@\w+$") && pair.Value != "null"))
                 {
                     sb.AppendFormat("'{0}'", EscapeValue(pair.Value));
                 }

@@ -141,5 +141,8 @@ public class DbJobTests : IClassFixture<StandIn>
         Assert.Equal(1, db.Delete("item", "name", "b"));
         Assert.Equal(2, db.Delete("item", ""));
         Assert.Equal(0, db.GetCount("item", "1 = 1"));
+        Assert.Equal(1, db.Insert("item", new Dictionary<string, string> { { "name", "@a b" } }));
+        Assert.Equal(1, db.Update("item", new Dictionary<string, string> { { "name", "@c d" } }, "name", "@a b"));
+        Assert.Equal(1, db.GetCount("item", "name", "@c d"));
     }
 }

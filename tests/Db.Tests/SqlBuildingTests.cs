@@ -17,6 +17,7 @@ public class SqlBuildingTests
         Dictionary<string, string> strValue = new Dictionary<string, string> { { "name", "ink" } };
         Dictionary<string, decimal?> decValue = new Dictionary<string, decimal?> { { "price", 9.5m }, { "qty", null } };
         Assert.Equal("insert into item (name, price, qty) values ('ink', 9.5, null)", Db.GetInsertSql("item", strValue, null, decValue));
+        Assert.Equal("insert into item (name, note, price, qty) values ('ink', 'blue', 9.5, null)", Db.GetInsertSql("item", strValue, new Dictionary<string, string> { { "note", "blue" } }, decValue));
     }
 
     [Fact]
