@@ -116,8 +116,7 @@ public class Db : IDisposable
             {
                 if (sql.Contains(key))
                 {
-                    byte[] b = param[key];
-                    cmd.Parameters.Add(key, SqlDbType.Image).Value = b;
+                    cmd.Parameters.Add(key, SqlDbType.Image).Value = param[key];
                 }
             }
             ret = cmd.ExecuteNonQuery();
@@ -228,8 +227,7 @@ public class Db : IDisposable
                     {
                         if (c.Contains(key))
                         {
-                            byte[] b = param[key];
-                            cmd.Parameters.Add(key, SqlDbType.Image).Value = b;
+                            cmd.Parameters.Add(key, SqlDbType.Image).Value = param[key];
                         }
                     }
                     ret += cmd.ExecuteNonQuery();
